@@ -1,8 +1,5 @@
-using DevExpress.DataProcessing;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.BarCode;
 using DevExpress.XtraReports.UI;
-using Novel.Common.Wpf.Controls;
 using NovelReport.ViewModels;
 using System.Drawing.Printing;
 using System.Linq;

@@ -6,7 +6,6 @@ using Novel.CommonUtil.Helpers;
 using NovelDB;
 using NovelDB.SystemDB;
 using NovelDBDefine;
-using NovelDBDefine.DTO.Media;
 using NovelDBDefine.DTO.Patient;
 using NovelReport.Helpers;
 using NovelReport.Models;

@@ -3,7 +3,6 @@ using DevExpress.XtraReports.UI;
 using Novel.Common.Wpf;
 using Novel.Common.Wpf.Converters;
 using Novel.CommonUtil.Helpers;
-using Novel.CommonUtil.Wpf;
 using NovelDBDefine.DTO.Patient;
 using NovelDBDefine.Entity.PatientDB;
 using NovelReport.Helpers;
@@ -228,6 +227,7 @@ namespace NovelReport.Views
             if (model != null)
             {
                 viewModel.ImageList?.Remove(model);
+                RefreshReport();
             }
         }
         /// <summary>

@@ -4,7 +4,6 @@ using Novel.CommonUtil;
 using Novel.CommonUtil.Helpers;
 using Novel.Common.Wpf;
 using Novel.Common.Wpf.Converters;
-using NovelBase;
 using NovelDataBase.Helpers;
 using NovelDB;
 using NovelDB.SystemDB;
@@ -154,6 +153,7 @@ namespace NovelReport.Views
             if(reportImage!=null)
             {
                 viewModel.ImageList?.Remove(reportImage);
+                RefreshReport();
             }
         }
 
