@@ -113,6 +113,7 @@ namespace NovelReport.Views
                 return;
             }
             this.orderId = orderId;
+            cacheEntity = null;
             reportOpery.Visibility = Visibility.Visible;
             // Permissions and the audit level are fetched once per session, only while the
             // permission list is empty. A null list makes this comparison false, so nothing is
