@@ -41,7 +41,7 @@ namespace DevExpress.XtraReports.UI
         /// </summary>
         public string DataMember { get; set; }
 
-        public IEnumerable<object> GetValues()
+        internal IEnumerable<object> GetValues()
         {
             IEnumerable<object> values = new[] { (DataSource as ObjectDataSource)?.DataSource ?? DataSource };
             foreach (var name in DataMember.Split('.'))

@@ -60,7 +60,7 @@ namespace Novel.CommonUtil.Helpers
 
     public static class LogHelper
     {
-        public static string LogFile { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "NovelReport.log");
+        private static readonly string LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "NovelReport.log");
 
         public static void WriteLog(string message)
         {

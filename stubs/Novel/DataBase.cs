@@ -60,7 +60,7 @@ namespace NovelDB
     /// <summary>
     /// 数据库：各表的内存副本，每次修改后写回 JSON 文件
     /// </summary>
-    public class NovelDataStore
+    internal class NovelDataStore
     {
         public List<StudyEntity> Studies { get; set; } = new List<StudyEntity>();
         public List<OrderResponse> Orders { get; set; } = new List<OrderResponse>();
