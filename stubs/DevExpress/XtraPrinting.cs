@@ -82,10 +82,7 @@ namespace DevExpress.XtraPrinting
 
     public enum PdfJpegImageQuality
     {
-        Lowest = 10,
         Low = 25,
-        Medium = 50,
-        High = 75,
         Highest = 100
     }
 

@@ -310,13 +310,13 @@ namespace NovelDB.KnowledgeBaseDB
         private readonly NovelDataStore store = NovelDataStore.Current;
 
         /// <summary>
-        /// 查询知识库；query 为 null 时返回全部条目，否则返回其 ParentID 下的条目
+        /// 查询知识库的全部条目
         /// </summary>
         public IEnumerable<KnowledgeBaseEntity> QueryModel(KnowledgeBaseEntity query)
         {
             lock (store)
             {
-                return store.KnowledgeBase.Where(k => query == null || k.ParentID == query.ParentID).ToList();
+                return store.KnowledgeBase.ToList();
             }
         }
     }

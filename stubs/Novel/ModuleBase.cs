@@ -58,7 +58,6 @@ namespace NovelBusInterface
     /// </summary>
     public interface INovelBusNode
     {
-        void SendMessage(BusMessage message);
     }
 }
 
