@@ -94,8 +94,19 @@ namespace NovelReport
             return modelUserControl;
         }
 
+        /// <summary>
+        /// Forgets the workflow's cached editor, and the active one if it is that editor, so the
+        /// destroyed view is released.
+        /// </summary>
         public override bool DestroyView(string workflowUID)
         {
+            // A missing workflow uses the empty-string key, as in CreateView.
+            workflowUID = workflowUID ?? "";
+            if (dictControl.TryGetValue(workflowUID, out UserControl view) && view == modelUserControl)
+            {
+                modelUserControl = null;
+            }
+            dictControl.Remove(workflowUID);
             return true;
         }
 
@@ -168,9 +179,8 @@ namespace NovelReport
             switch (busMessage.sMessageID)
             {
                 case "Report_CreateReport_Event":
-                    // This reads rsp.JsonRsp[0] directly rather than jsonRsp, so an empty list
-                    // throws here instead of reaching the null check.
-                    var order = Novel.CommonUtil.Helpers.JsonHelper.Deserialize<NovelDBDefine.DTO.Patient.OrderResponse>(rsp.JsonRsp[0]);
+                    // An empty list leaves jsonRsp null, which reaches the null check below.
+                    var order = jsonRsp == null ? null : Novel.CommonUtil.Helpers.JsonHelper.Deserialize<NovelDBDefine.DTO.Patient.OrderResponse>(jsonRsp);
                     if (order == null)
                     {
                         MessageBox.Show("请传入studyId");

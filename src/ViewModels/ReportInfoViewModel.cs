@@ -29,9 +29,10 @@ namespace NovelReport.ViewModels
         private IReportDao reportDao;
         private ReportEntity selectReportItem;
         /// <summary>
-        /// Used as the user ID for permission lookups until set otherwise.
+        /// The logged-in user's ID, used for permission lookups until set otherwise; 0 when no
+        /// user is logged in.
         /// </summary>
-        private int currentUserId = 2;
+        private int currentUserId = int.TryParse(Novel.CommonUtil.CommonData.UserId, out int loggedInUserId) ? loggedInUserId : 0;
         private ISystemParameterDao systemParameterDao;
         public ReportInfoViewModel()
         {
@@ -51,8 +52,8 @@ namespace NovelReport.ViewModels
             {
                 ReportPermissionManager.CurrentPermission = ReportPermissionManager.Permission(currentPermission);
             }
-            // Blocks on the result and throws if no audit level is stored.
-            ReportPermissionManager.AuditLevel = systemParameterDao.GetReportAuditLevel().Result.Value;
+            // Blocks on the result; with no audit level stored the previous level is kept.
+            ReportPermissionManager.AuditLevel = systemParameterDao.GetReportAuditLevel().Result ?? ReportPermissionManager.AuditLevel;
             // Delays the first load by one second off the UI thread.
             Task.Run(async () =>
             {

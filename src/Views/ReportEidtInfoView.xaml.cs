@@ -129,11 +129,12 @@ namespace NovelReport.Views
                 var paramService = SystemDALFactory.CreateDAOInstance<NovelDB.SystemDB.ISystemParameterDao>();
                 // The audit level (0, 1 or 2 in the status switch below) decides how many review
                 // steps a report passes before it can be published.
-                ReportPermissionManager.AuditLevel = paramService.GetReportAuditLevel().Result.Value;
+                ReportPermissionManager.AuditLevel = paramService.GetReportAuditLevel().Result ?? ReportPermissionManager.AuditLevel;
             }
             if (string.IsNullOrEmpty(studyUId))
             {
                 MessageBox.Show("StudyUId为空将取消操作");
+                this.orderId = null;
                 return;
             }
             // Without an order id a new order is created for the study, and its id is written back
@@ -240,6 +241,9 @@ namespace NovelReport.Views
             // Status 50 means published. Published reports show the saved document file instead of
             // the editable template, and all save and close-prompt logic is skipped.
             readOnlyReport = data?.Status == 50;
+            // The previous report's layout and document file are not carried over.
+            report = new MedicalImaging();
+            reportFilePath = "";
             this.reportRequestData = Novel.CommonUtil.Helpers.JsonHelper.Convert<NovelDBDefine.DTO.Patient.ReportRequest>(data);
             //Status:
             //0、10 报告医生写入
@@ -247,7 +251,7 @@ namespace NovelReport.Views
             //30 审核二级审核
             //40 最终报告
             //50 已发布
-            var currentUserId = 0;
+            int.TryParse(Novel.CommonUtil.CommonData.UserId, out int currentUserId);
             // The knowledge tree is hidden by default and shown only while the report is in the
             // writing stage (status 0 or 10).
             leftControl.Visibility = Visibility.Hidden;
@@ -266,7 +270,7 @@ namespace NovelReport.Views
                     // and the submit button is replaced by publish.
                     if (auditLevel == 0)
                     {
-                        btnPublish.Visibility = Visibility.Visible;
+                        btnPublish.Visibility = visibility;
                         btnSubmit.Visibility = Visibility.Hidden;
                     }
                     else
@@ -470,6 +474,8 @@ namespace NovelReport.Views
                 return false;
             }
             var json = JsonHelper.Serialize(viewModel);
+            // A report loaded without a cache row gets its first cache entry here.
+            cacheEntity = cacheEntity ?? new ReportCacheResponse { ReportID = reportRequestData.ID, CreateUserID = "" };
             cacheEntity.CreateDateTime = DateTime.Now.ToString();
             cacheEntity.ReportContent = json;
             var cacheEntityModel = Novel.CommonUtil.Helpers.JsonHelper.Convert<ReportCacheEntity>(cacheEntity);
@@ -503,7 +509,8 @@ namespace NovelReport.Views
             ReportHelper.InitReadOnlyReport(report);
             RefreshReport();
             // A report without a file gets a timestamped name down to milliseconds, for example
-            // 20240101123045123.prnx. Later publishes reuse the same path and overwrite it.
+            // 20240101123045123.prnx. Later publishes of the same report reuse the same path and
+            // overwrite it.
             if (string.IsNullOrEmpty(reportFilePath))
             {
                 var filename = DateTime.Now.ToString("yyyyMMddHHmmssfff");
@@ -546,8 +553,8 @@ namespace NovelReport.Views
         {
             var keyWord = txtKeyWord.Text;
             // Matches by substring and then adds each match's ancestors up to the root, so the
-            // filtered tree stays connected. A parent id not found in allNode makes rootItem null
-            // and throws here.
+            // filtered tree stays connected. The walk stops at a parent id not found in allNode;
+            // such a match has no root, so it is not shown, as in the full tree.
             var temp = allNode. Where(item => { var result= item.Name.Contains(keyWord); return result; });
             List<TreeNodeModel> findData = new List<TreeNodeModel>();
             foreach (var item in temp)
@@ -557,6 +564,7 @@ namespace NovelReport.Views
                 while (parentid != -1)
                 {
                     var rootItem = allNode.FirstOrDefault(k => k.ID == parentid);
+                    if (rootItem == null) break;
                     parentid = rootItem.ParentID;
                     findData.Add(rootItem);
                 }

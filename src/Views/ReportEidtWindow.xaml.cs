@@ -94,9 +94,9 @@ namespace NovelReport.Views
                     ReportPermissionManager.CurrentPermission = ReportPermissionManager.Permission(permissions);
                 }
                 ISystemParameterDao sysDao = DALFactoryManager.PatientDALFactory.CreateDAOInstance<ISystemParameterDao>();
-                // `.Result` blocks the UI thread until the query finishes. `.Value` requires the
-                // stored audit level to be present.
-                ReportPermissionManager.AuditLevel = sysDao.GetReportAuditLevel().Result.Value;
+                // `.Result` blocks the UI thread until the query finishes. With no stored audit
+                // level the previous level is kept.
+                ReportPermissionManager.AuditLevel = sysDao.GetReportAuditLevel().Result ?? ReportPermissionManager.AuditLevel;
             }
 
             var request = new ReportRequest()
@@ -168,7 +168,7 @@ namespace NovelReport.Views
           
             //编辑 审核相关的编辑信息
             reportRequestData = JsonHelper.Convert<ReportRequest>(data);
-            int userID = 0;
+            int.TryParse(CommonData.UserId, out int userID);
             leftControl.Visibility = Visibility.Collapsed;
             int auditLevel = ReportPermissionManager.AuditLevel;
             // The buttons are chosen by status together with the audit level. Statuses 0 and 10
@@ -181,7 +181,7 @@ namespace NovelReport.Views
                 btnSubmit.Visibility = visbile;
                 if (auditLevel == 0)
                 {
-                    btnPublish.Visibility = Visibility.Visible;
+                    btnPublish.Visibility = visbile;
                     btnSubmit.Visibility = Visibility.Collapsed;
                 }
                 else
@@ -399,6 +399,8 @@ namespace NovelReport.Views
             // The whole view model is stored as the cache content. `LoadTemplateData` later
             // deserializes it back into a `ReportEidtViewModel`.
             string data = JsonHelper.Serialize(viewModel);
+            // A report loaded without a cache row gets its first cache entry here.
+            cacheEntity = cacheEntity ?? new ReportCacheResponse { ReportID = reportRequestData.ID, CreateUserID = "" };
             cacheEntity.CreateDateTime = DateTime.Now.ToString();
             cacheEntity.ReportContent = data;
             var TmpCacheEntity = JsonHelper.Convert<ReportCacheEntity>(cacheEntity);
@@ -489,11 +491,13 @@ namespace NovelReport.Views
             {
                 findAllData.Add(item);
                 // Each match is followed up to its root so that the filtered tree keeps the path
-                // to it. This depends on every parent ID being present in `allNode`.
+                // to it. The walk stops at a parent ID missing from `allNode`, and such a match,
+                // like in the full tree, has no root to show under.
                 var currentID = item.ParentID;
                 while (currentID != -1)
                 {
                     var itemCurrent= allNode.FirstOrDefault(k => k.ID == currentID);
+                    if (itemCurrent == null) break;
                     currentID = itemCurrent.ParentID;
                     findAllData.Add(itemCurrent);
                 }
