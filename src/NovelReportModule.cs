@@ -244,8 +244,7 @@ namespace NovelReport
                         MessageBox.Show("登录后无法获取Token");
                         return;
                     }
-                    var tokeString = jsonRsp;
-                    string decoded = NovelCrypto.NovelCrypto.Decryption(tokeString, key);
+                    string decoded = NovelCrypto.NovelCrypto.Decryption(jsonRsp, key);
                     if (!string.IsNullOrEmpty(decoded))
                     {
                         // The decrypted token is ';'-separated: field 0 is the user ID, fields 1

@@ -40,8 +40,7 @@ namespace NovelReport.ViewModels
             DeleteCommand = new RelayCommandEx(DeleteData);
             LookCommand = new RelayCommandEx(LookReport);
             QueryCondition = new ReportQuery();
-            var patientFactory = NovelDataBase.Helpers.DALFactoryManager.PatientDALFactory;
-            reportDao = patientFactory.CreateDAOInstance<IReportDao>();
+            reportDao = NovelDataBase.Helpers.DALFactoryManager.PatientDALFactory.CreateDAOInstance<IReportDao>();
             systemParameterDao = NovelDataBase.Helpers.DALFactoryManager.SystemDALFactory.CreateDAOInstance<ISystemParameterDao>();
             permissionDao = NovelDataBase.Helpers.DALFactoryManager.SystemDALFactory.CreateDAOInstance<IPermissionDao>();
 
@@ -84,7 +83,7 @@ namespace NovelReport.ViewModels
             if (openFileDialog.ShowDialog() == true)
             {
                 // Images go to the first open edit window; nothing happens if none is open.
-                var win = Application.Current.Windows.OfType<Window>().FirstOrDefault(item => (item as Window) is ReportEidtWindow);
+                var win = Application.Current.Windows.OfType<Window>().FirstOrDefault(item => item is ReportEidtWindow);
                 if (win != null)
                 {
                     var path = openFileDialog.FileName;

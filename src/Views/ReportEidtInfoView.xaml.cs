@@ -143,8 +143,7 @@ namespace NovelReport.Views
             if (string.IsNullOrEmpty(orderId))
             {
                 var orderModel= PatientDALFactory.CreateDAOInstance<NovelDB.IOtherDao>();
-                int ProtocolID = 1;
-                var orderResult=orderModel.AddOrders(new NovelDBDefine.DTO.Patient.OrderRequest { StudyUID = studyUId, SeriesUID = "",ProtocolID= ProtocolID });
+                var orderResult=orderModel.AddOrders(new NovelDBDefine.DTO.Patient.OrderRequest { StudyUID = studyUId, SeriesUID = "",ProtocolID= 1 });
                 if (orderResult.Success)
                 {
                     orderId = orderResult.Value;
@@ -186,8 +185,7 @@ namespace NovelReport.Views
                     data = new NovelDBDefine.DTO.Patient.ReportResponse();
                     
                 }
-                var reportTemplateRequset = new ReportTemplateRequest { StudyUId = studyUId };
-                var template = reportTemplateDao.QueryReportTemplate(reportTemplateRequset);
+                var template = reportTemplateDao.QueryReportTemplate(new ReportTemplateRequest { StudyUId = studyUId });
 
                 cacheEntity = new NovelDBDefine.DTO.Patient.ReportCacheResponse();
                 cacheEntity.CreateDateTime = DateTime.Now.ToString();
@@ -420,11 +418,11 @@ namespace NovelReport.Views
 
         private async void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
-            var result = SaveCacheData();
-            // Status is reset to 0 before submitting, and the submit result replaces the
-            // cache-save result.
+            SaveCacheData();
+            // Status is reset to 0 before submitting; only the submit result is checked, not the
+            // cache save.
             reportRequestData.Status = 0;
-            result = await SubmitData();
+            var result = await SubmitData();
             if (result)
             {
                 MessageBox.Show("提交成功");
@@ -437,7 +435,7 @@ namespace NovelReport.Views
             AuditWindow audioWindow = new AuditWindow();
             audioWindow.Owner = Window.GetWindow(this);
             audioWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            var resultDialog = audioWindow.ShowDialog();
+            audioWindow.ShowDialog();
             // An audit type of -1 means the dialog was closed without a decision; 1 means approve,
             // any other value means reject.
             if (audioWindow.AuditType == -1) return;
@@ -492,8 +490,7 @@ namespace NovelReport.Views
             // Copies the edited view model fields onto the request before sending, so the
             // submitted data matches what is on screen.
             Novel.CommonUtil.Helpers.MapperHelper.Convert<ReportRequest, NovelReport.ViewModels.ReportEidtViewModel>(viewModel, reportRequestData);
-            var model = this.reportRequestData;
-            var result=await reportDao.SubmitReport(model);
+            var result=await reportDao.SubmitReport(this.reportRequestData);
             return result.Success;
         }
 
@@ -555,7 +552,7 @@ namespace NovelReport.Views
             // Matches by substring and then adds each match's ancestors up to the root, so the
             // filtered tree stays connected. The walk stops at a parent id not found in allNode;
             // such a match has no root, so it is not shown, as in the full tree.
-            var temp = allNode. Where(item => { var result= item.Name.Contains(keyWord); return result; });
+            var temp = allNode.Where(item => item.Name.Contains(keyWord));
             List<TreeNodeModel> findData = new List<TreeNodeModel>();
             foreach (var item in temp)
             {

@@ -282,8 +282,7 @@ namespace NovelReport.Views
             
             var bar = this.FindChildren<DevExpress.Xpf.Bars.BarControl>(printfControl)?.FirstOrDefault();
             bar.AllowDrop = false;
-            var collection = bar.ItemLinks;
-            foreach (var item in collection)
+            foreach (var item in bar.ItemLinks)
             {
                 if (item is DevExpress.Xpf.Bars.BarButtonItemLink)
                 {
@@ -337,9 +336,9 @@ namespace NovelReport.Views
         /// </summary>
         private async void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
-            var result = SaveCacheData();
-            ((ReportEntity)reportRequestData).Status = 0;
-            result = await SubmitData();
+            SaveCacheData();
+            reportRequestData.Status = 0;
+            var result = await SubmitData();
             if (result)
             {
                 System.Windows.MessageBox.Show("提交成功");
@@ -351,7 +350,7 @@ namespace NovelReport.Views
             var audioWindow = new Views.AuditWindow();
             audioWindow.Owner = this;
             audioWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            var resultDialog = audioWindow.ShowDialog();
+            audioWindow.ShowDialog();
             // An `AuditType` of -1 means the dialog was dismissed. Only 1 counts as approval, so
             // any other value is sent as a rejection.
             if (audioWindow.AuditType == -1) return;
@@ -417,8 +416,7 @@ namespace NovelReport.Views
             // The view model's fields are copied onto the request, so edits made in the preview
             // overwrite the values loaded with the report.
             MapperHelper.Convert(viewModel, reportRequestData);
-            var model = reportRequestData as ReportRequest;
-            var result = await reportDao.SubmitReport(model);
+            var result = await reportDao.SubmitReport(reportRequestData);
             return result.Success;
         }
         private async Task<bool> AuditData()
