@@ -37,7 +37,7 @@ namespace NovelReport.ViewModels
         public ReportInfoViewModel()
         {
             QueryCommand = new RelayCommandEx(QueryUploadData);
-            DeleteCommand = new RelayCommandEx(DeleteData);
+            AddImageCommand = new RelayCommandEx(AddImage);
             LookCommand = new RelayCommandEx(LookReport);
             QueryCondition = new ReportQuery();
             reportDao = NovelDataBase.Helpers.DALFactoryManager.PatientDALFactory.CreateDAOInstance<IReportDao>();
@@ -110,7 +110,7 @@ namespace NovelReport.ViewModels
         #region Command property,bind to UI
         public ICommand QueryCommand { get; set; }
         public ICommand LookCommand { get; set; }
-        public ICommand DeleteCommand { get; set; }
+        public ICommand AddImageCommand { get; set; }
         public ObservableCollection<ReportResponse> ReportList { get; set; }
         public ReportQuery QueryCondition { get; set; }
         public async Task LoadData()
@@ -168,9 +168,9 @@ namespace NovelReport.ViewModels
             await LoadData();
         }
         /// <summary>
-        /// Bound to DeleteCommand, but it opens the image picker.
+        /// Bound to AddImageCommand: opens the image picker.
         /// </summary>
-        private void DeleteData()
+        private void AddImage()
         {
             AddImageData();
         }
