@@ -20,7 +20,7 @@ namespace NovelReport.Views
         /// </summary>
         public void LoadXtraReport(XtraReport report)
         {
-            desiginerControl.OpenDocument(report);
+            designerControl.OpenDocument(report);
         }
         /// <summary>
         /// This overload passes a string to OpenDocument, which it reads as the report source
@@ -28,7 +28,7 @@ namespace NovelReport.Views
         /// </summary>
         public void LoadReportTemplate(string report)
         {
-            desiginerControl.OpenDocument(report);
+            designerControl.OpenDocument(report);
         }
     }
 }

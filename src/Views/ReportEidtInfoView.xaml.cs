@@ -114,7 +114,7 @@ namespace NovelReport.Views
             }
             this.orderId = orderId;
             cacheEntity = null;
-            reportOpery.Visibility = Visibility.Visible;
+            reportOperation.Visibility = Visibility.Visible;
             // Permissions and the audit level are fetched once per session, only while the
             // permission list is empty. A null list makes this comparison false, so nothing is
             // fetched in that case.
@@ -142,8 +142,8 @@ namespace NovelReport.Views
             // numeric.
             if (string.IsNullOrEmpty(orderId))
             {
-                var orderModel= PatientDALFactory.CreateDAOInstance<NovelDB.IOtherDao>();
-                var orderResult=orderModel.AddOrders(new NovelDBDefine.DTO.Patient.OrderRequest { StudyUID = studyUId, SeriesUID = "",ProtocolID= 1 });
+                var orderDao= PatientDALFactory.CreateDAOInstance<NovelDB.IOtherDao>();
+                var orderResult=orderDao.AddOrders(new NovelDBDefine.DTO.Patient.OrderRequest { StudyUID = studyUId, SeriesUID = "",ProtocolID= 1 });
                 if (orderResult.Success)
                 {
                     orderId = orderResult.Value;
@@ -332,7 +332,7 @@ namespace NovelReport.Views
                     break;
                 // Status 50 and any unknown status hide the whole toolbar.
                 default:
-                    reportOpery.Visibility = Visibility.Hidden;
+                    reportOperation.Visibility = Visibility.Hidden;
                     break;
             }
             // A published report opens its saved document file; otherwise the knowledge base is
@@ -360,15 +360,15 @@ namespace NovelReport.Views
             reportFilePath = reportPath;
             if (File.Exists(reportFilePath))
             {
-                printfControl.OpenDocument(reportPath);
+                previewControl.OpenDocument(reportPath);
             }        
         }
 
-        void RemovBar()
+        void RemoveBar()
         {
             // Hides the preview control's own toolbar buttons, and stops drops on the bar, so its
             // save and print actions are not available here.
-            var bar = this.FindChildren<DevExpress.Xpf.Bars.BarControl>(printfControl)?.FirstOrDefault();
+            var bar = this.FindChildren<DevExpress.Xpf.Bars.BarControl>(previewControl)?.FirstOrDefault();
             bar.AllowDrop = false;
             foreach (var item in bar.ItemLinks)
             {
@@ -432,15 +432,15 @@ namespace NovelReport.Views
 
         private async void btnAudit_Click(object sender, RoutedEventArgs e)
         {
-            AuditWindow audioWindow = new AuditWindow();
-            audioWindow.Owner = Window.GetWindow(this);
-            audioWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            audioWindow.ShowDialog();
+            AuditWindow auditWindow = new AuditWindow();
+            auditWindow.Owner = Window.GetWindow(this);
+            auditWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            auditWindow.ShowDialog();
             // An audit type of -1 means the dialog was closed without a decision; 1 means approve,
             // any other value means reject.
-            if (audioWindow.AuditType == -1) return;
-            reportRequestData.AuditAgreen = audioWindow.AuditType == 1;
-            reportRequestData.AuditOpinion = audioWindow.Option;            
+            if (auditWindow.AuditType == -1) return;
+            reportRequestData.AuditAgreen = auditWindow.AuditType == 1;
+            reportRequestData.AuditOpinion = auditWindow.Option;            
             var result = await AuditData();
             if (result)
             {
@@ -513,7 +513,7 @@ namespace NovelReport.Views
                 var filename = DateTime.Now.ToString("yyyyMMddHHmmssfff");
                 reportFilePath = Path.Combine(reportPath, filename + ".prnx");
             }
-            printfControl.Document.Save(reportFilePath);
+            previewControl.Document.Save(reportFilePath);
         }
 
         /// <summary>
@@ -552,9 +552,9 @@ namespace NovelReport.Views
             // Matches by substring and then adds each match's ancestors up to the root, so the
             // filtered tree stays connected. The walk stops at a parent id not found in allNode;
             // such a match has no root, so it is not shown, as in the full tree.
-            var temp = allNode.Where(item => item.Name.Contains(keyWord));
+            var selData = allNode.Where(item => item.Name.Contains(keyWord));
             List<TreeNodeModel> findData = new List<TreeNodeModel>();
-            foreach (var item in temp)
+            foreach (var item in selData)
             {
                 findData.Add(item);
                 var parentid = item.ParentID;
@@ -629,7 +629,7 @@ namespace NovelReport.Views
         private void RefreshReport()
         {
             report.CreateDocument();
-            printfControl.DocumentSource = report;
+            previewControl.DocumentSource = report;
         }
 
         private void LoadTemplate(string templatePath)
@@ -694,7 +694,7 @@ namespace NovelReport.Views
             // Scales the document so each page fits the preview width.
             report.PrintingSystem.Document.AutoFitToPagesWidth = 1;
             report.CreateDocument();
-            printfControl.DocumentSource = report;
+            previewControl.DocumentSource = report;
         }
 
         private void btnTemplateSave_Click(object sender, RoutedEventArgs e)

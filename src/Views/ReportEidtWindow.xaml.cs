@@ -131,8 +131,8 @@ namespace NovelReport.Views
                 {
                     cacheEntity.ReportTemplateID = template.ID;
                 }
-                var TmpCacheEntity = JsonHelper.Convert<ReportCacheEntity>(cacheEntity);
-                cacheDao.AddModel(TmpCacheEntity);
+                var cacheEntityModel = JsonHelper.Convert<ReportCacheEntity>(cacheEntity);
+                cacheDao.AddModel(cacheEntityModel);
             }
            
             LoadData(data);
@@ -176,12 +176,12 @@ namespace NovelReport.Views
             // rights. With audit level 0 there is no review step, so Publish replaces Submit.
             if (data.Status == 0 || data.Status == 10)
             {
-                var visbile = ReportPermissionManager.HasPermissionVisibility(ReportPermission.Writer);
-                btnSave.Visibility = visbile;
-                btnSubmit.Visibility = visbile;
+                var visibility = ReportPermissionManager.HasPermissionVisibility(ReportPermission.Writer);
+                btnSave.Visibility = visibility;
+                btnSubmit.Visibility = visibility;
                 if (auditLevel == 0)
                 {
-                    btnPublish.Visibility = visbile;
+                    btnPublish.Visibility = visibility;
                     btnSubmit.Visibility = Visibility.Collapsed;
                 }
                 else
@@ -240,7 +240,7 @@ namespace NovelReport.Views
             }
             else
             {
-                reportOpery.Visibility = Visibility.Collapsed;
+                reportOperation.Visibility = Visibility.Collapsed;
             }
             if(readOnlyReport)
             {
@@ -273,21 +273,21 @@ namespace NovelReport.Views
             // any message.
             if (File.Exists(reportFilePath))
             {
-                this.printfControl.OpenDocument(reportPath);
+                this.previewControl.OpenDocument(reportPath);
             }
         }
 
-        private void RemovBar()
+        private void RemoveBar()
         {
             
-            var bar = this.FindChildren<DevExpress.Xpf.Bars.BarControl>(printfControl)?.FirstOrDefault();
+            var bar = this.FindChildren<DevExpress.Xpf.Bars.BarControl>(previewControl)?.FirstOrDefault();
             bar.AllowDrop = false;
             foreach (var item in bar.ItemLinks)
             {
                 if (item is DevExpress.Xpf.Bars.BarButtonItemLink)
                 {
-                    var bitem = item as DevExpress.Xpf.Bars.BarButtonItemLink;
-                    bitem.IsVisible = false;
+                    var link = item as DevExpress.Xpf.Bars.BarButtonItemLink;
+                    link.IsVisible = false;
                 }
             }
         }
@@ -347,15 +347,15 @@ namespace NovelReport.Views
         }
         private async void btnAudit_Click(object sender, RoutedEventArgs e)
         {
-            var audioWindow = new Views.AuditWindow();
-            audioWindow.Owner = this;
-            audioWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            audioWindow.ShowDialog();
+            var auditWindow = new Views.AuditWindow();
+            auditWindow.Owner = this;
+            auditWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            auditWindow.ShowDialog();
             // An `AuditType` of -1 means the dialog was dismissed. Only 1 counts as approval, so
             // any other value is sent as a rejection.
-            if (audioWindow.AuditType == -1) return;
-            reportRequestData.AuditAgreen = audioWindow.AuditType==1;
-            reportRequestData.AuditOpinion = audioWindow.Option;
+            if (auditWindow.AuditType == -1) return;
+            reportRequestData.AuditAgreen = auditWindow.AuditType==1;
+            reportRequestData.AuditOpinion = auditWindow.Option;
             var result = await AuditData();
             if (result)
             {
@@ -402,8 +402,8 @@ namespace NovelReport.Views
             cacheEntity = cacheEntity ?? new ReportCacheResponse { ReportID = reportRequestData.ID, CreateUserID = "" };
             cacheEntity.CreateDateTime = DateTime.Now.ToString();
             cacheEntity.ReportContent = data;
-            var TmpCacheEntity = JsonHelper.Convert<ReportCacheEntity>(cacheEntity);
-            bool result = cacheDao.AddModel(TmpCacheEntity);
+            var cacheEntityModel = JsonHelper.Convert<ReportCacheEntity>(cacheEntity);
+            bool result = cacheDao.AddModel(cacheEntityModel);
             if (result)
             {
                 viewModel.DataChange = false;
@@ -438,7 +438,7 @@ namespace NovelReport.Views
                 string fileName = DateTime.Now.ToString("yyyyMMddHHmmssfff");
                  reportFilePath = Path.Combine(reportPath, fileName + ".prnx");
             }
-            printfControl.Document.Save(reportFilePath);
+            previewControl.Document.Save(reportFilePath);
         }
         #region 知识库
 
@@ -448,8 +448,8 @@ namespace NovelReport.Views
         /// </summary>
         private void SetChildrenNode(TreeNodeModel root, IEnumerable<KnowledgeBaseEntity> data)
         {
-            var childrens = data.Where(k => k.ParentID == root.ID);
-            root.Children = JsonHelper.Convert<List<TreeNodeModel>>(childrens);
+            var children = data.Where(k => k.ParentID == root.ID);
+            root.Children = JsonHelper.Convert<List<TreeNodeModel>>(children);
             foreach (TreeNodeModel item in root.Children)
             {
                 SetChildrenNode(item, data);
@@ -576,7 +576,7 @@ namespace NovelReport.Views
         private void RefreshReport()
         {
             this.report.CreateDocument();
-            this.printfControl.DocumentSource = report;
+            this.previewControl.DocumentSource = report;
         }
 
         private void LoadTemplate(string templatePath)
@@ -627,23 +627,23 @@ namespace NovelReport.Views
             // from.
             viewModel.Sex = SexConverter.Convert(viewModel.Sex);
             viewModel.PatientAge = AgeConverter.Convert(viewModel.PatientAge);
-            var object_collection = report.ComponentStorage;
-            if (object_collection != null && object_collection.Count > 0)
+            var collection = report.ComponentStorage;
+            if (collection != null && collection.Count > 0)
             {
                 // Every object data source in the layout is bound to the view model, so template
                 // fields read from its properties.
-                foreach (var oject in object_collection)
+                foreach (var item in collection)
                 {
-                    if (oject is ObjectDataSource)
+                    if (item is ObjectDataSource)
                     {
-                        (oject as ObjectDataSource).DataSource = viewModel;
+                        (item as ObjectDataSource).DataSource = viewModel;
                     }
                 }
             }
             // A value of 1 fits the content to a single page width.
             report.PrintingSystem.Document.AutoFitToPagesWidth = 1;
             report.CreateDocument();
-            this.printfControl.DocumentSource = report;
+            this.previewControl.DocumentSource = report;
         }
         protected override void OnClosing(CancelEventArgs e)
         {
