@@ -1,7 +1,6 @@
 using AutoMapper;
 using Novel.Common.Wpf.ViewModels;
 using NovelDBDefine.DTO.Patient;
-using NovelReport.ViewModels;
 using System.Collections.ObjectModel;
 
 namespace NovelReport.ViewModels
@@ -61,10 +60,7 @@ namespace NovelReport.ViewModels
 
         public string Descript { get; set; }
     }
-}
 
-namespace NovelReport.ViewModels
-{
     public class ReportEidtViewModelProfile : Profile
     {
         public ReportEidtViewModelProfile()
@@ -73,10 +69,7 @@ namespace NovelReport.ViewModels
                 .ForMember(d => d.PatientAge, opt => opt.MapFrom(s => s.PatientAge));
         }
     }
-}
 
-namespace NovelReport.ViewModels
-{
     /// <summary>
     /// The static constructor initialises the global Mapper once per process; Start exists only to
     /// trigger it.
