@@ -13,7 +13,7 @@ namespace NovelReport.Views
             InitializeComponent();
         }
 
-        public string Option
+        public string Opinion
         {
             get;
             private set;
@@ -33,7 +33,7 @@ namespace NovelReport.Views
         private void back_Click(object sender, RoutedEventArgs e) {
 
             AuditType = 0;
-            this.Option = txtOption.Text;
+            this.Opinion = txtOpinion.Text;
             // Setting DialogResult closes a dialog opened with ShowDialog, so return is told apart
             // from cancel by AuditType 0, not by the false result.
             DialogResult = false;
@@ -44,7 +44,7 @@ namespace NovelReport.Views
         private void audit_Click(object sender, RoutedEventArgs e)
         {
             AuditType = 1;
-            this.Option = txtOption.Text;
+            this.Opinion = txtOpinion.Text;
             DialogResult = true;
         }
     }

@@ -440,7 +440,7 @@ namespace NovelReport.Views
             // any other value means reject.
             if (auditWindow.AuditType == -1) return;
             reportRequestData.AuditAgreen = auditWindow.AuditType == 1;
-            reportRequestData.AuditOpinion = auditWindow.Option;            
+            reportRequestData.AuditOpinion = auditWindow.Opinion;            
             var result = await AuditData();
             if (result)
             {
