@@ -26,9 +26,9 @@ namespace NovelReport.Views
         /// This overload passes a string to OpenDocument, which it reads as the report source
         /// rather than report content.
         /// </summary>
-        public void LoadReportTemplate(string report)
+        public void LoadReportTemplate(string templatePath)
         {
-            designerControl.OpenDocument(report);
+            designerControl.OpenDocument(templatePath);
         }
     }
 }
