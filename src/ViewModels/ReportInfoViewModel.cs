@@ -36,7 +36,7 @@ namespace NovelReport.ViewModels
         private ISystemParameterDao systemParameterDao;
         public ReportInfoViewModel()
         {
-            QueryCommand = new RelayCommandEx(QueryUploadData);
+            QueryCommand = new RelayCommandEx(QueryReport);
             AddImageCommand = new RelayCommandEx(AddImage);
             LookCommand = new RelayCommandEx(LookReport);
             QueryCondition = new ReportQuery();
@@ -163,7 +163,7 @@ namespace NovelReport.ViewModels
                 OnPropertyChanged(nameof(CurrentUserId));
             }
         }
-        private async Task QueryUploadData()
+        private async Task QueryReport()
         {
             await LoadData();
         }
